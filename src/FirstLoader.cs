@@ -49,8 +49,7 @@ public class FirstLoader : MonoBehaviour
 				case SystemLanguage.Russian:
 					LanguageManager.LoadLanguageFile(Language.Ru);
 					break;
-				case SystemLanguage.Spanish:
-					// Spanish systems get the Ukr language pack.
+				case SystemLanguage.Ukrainian:
 					LanguageManager.LoadLanguageFile(Language.Ukr);
 					break;
 				default:

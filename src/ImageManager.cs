@@ -41,6 +41,12 @@ public class ImageManager : MonoBehaviour
 	
 	public Window ComingSoonWindow;
 	
+	/// <summary>
+	/// Where the picture list is downloaded from, and the page the connection check opens.
+	/// </summary>
+	public string ImagesListUrl = "http://203.0.113.10/projects/findSlender/FindSlenderImages.json";
+	public string ConnectionCheckUrl = "http://www.google.com";
+	
 	void Start()
 	{
 		if (NoConnection())
@@ -53,7 +59,7 @@ public class ImageManager : MonoBehaviour
 			LoadAnimation.transform.position = _showPos;
 			NoConnectionText.transform.position = _donShowPos;
 			if (ImageInfoItems == null)
-				StartCoroutine(StartLoad("http://203.0.113.10/projects/findSlender/FindSlenderImages.json?r=" + UnityEngine.Random.Range(0, Int32.MaxValue)));
+				StartCoroutine(StartLoad(ImagesListUrl + "?r=" + UnityEngine.Random.Range(0, Int32.MaxValue)));
 		}
 			
 		// Registered after StartLoad starts, which is safe because the download yields at least
@@ -231,7 +237,7 @@ public class ImageManager : MonoBehaviour
         try
 		{
            System.Net.WebClient client = new System.Net.WebClient();
-           using (Stream stream = client.OpenRead("http://www.google.com"))
+           using (Stream stream = client.OpenRead(ConnectionCheckUrl))
             {
             return false;
             }

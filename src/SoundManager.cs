@@ -223,9 +223,9 @@ public class SoundManager : MonoBehaviour
     /// <param name="clip">Клип</param>
     public void PlayEffect2D(AudioClip clip, float volume = 1, bool isImportant = false, bool isLooped = false, Action onComplete = null)
     {
-        // The check is "greater than", so with MaxEffects at 3, up to four counted effects can
-        // play. Important effects skip the limit and are never counted.
-        if (_currentEffects > MaxEffects && isImportant == false)
+        // At most MaxEffects counted effects play at once. Important effects skip the limit and
+        // are never counted.
+        if (_currentEffects >= MaxEffects && isImportant == false)
         {
             return;
         }
@@ -275,7 +275,7 @@ public class SoundManager : MonoBehaviour
     /// <param name="clip">Клип</param>
     public void PlayEffect3D(AudioClip clip, Transform position, float volume = 1, bool isImportant = false, bool isLooped = false, Action onComplete = null)
     {
-        if (_currentEffects > MaxEffects && isImportant == false)
+        if (_currentEffects >= MaxEffects && isImportant == false)
         {
             return;
         }
@@ -308,7 +308,7 @@ public class SoundManager : MonoBehaviour
     /// <param name="position">Положение источника звука</param>
     public void PlayEffect3D(AudioClip clip, Vector3 position, float volume = 1, bool isImportant = false, bool isLooped = false, Action onComplete = null)
     {
-        if (_currentEffects > MaxEffects && isImportant == false)
+        if (_currentEffects >= MaxEffects && isImportant == false)
         {
             return;
         }
@@ -395,8 +395,8 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A source counts as just started while its playhead is at or below 0.01 seconds. The scan
-    /// ends at the first null entry and returns false.
+    /// A source counts as just started while its playhead is at or below 0.01 seconds. Null
+    /// entries are skipped.
     /// </summary>
     private bool CheckEffectState(AudioClip clip)
     {
@@ -404,7 +404,7 @@ public class SoundManager : MonoBehaviour
         {
             if (source == null)
             {
-                return false;
+                continue;
             }
             if (source.clip == clip && source.isPlaying && CheckSourceState(source, 0.01f))
             {

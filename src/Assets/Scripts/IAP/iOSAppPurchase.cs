@@ -98,11 +98,13 @@ namespace Assets.Scripts.IAP
 
             if (args.Length > 1)
             {
-                // With no error listener, an error reply goes on to OnItemPurchased, with "Error"
-                // as the item id.
-                if (args[0] == "Error" && OnItemPurchasingError != null)
+                // An error reply never becomes a purchase, even with no error listener.
+                if (args[0] == "Error")
                 {
-                    OnItemPurchasingError(args[1]);
+                    if (OnItemPurchasingError != null)
+                    {
+                        OnItemPurchasingError(args[1]);
+                    }
                 }
                 else if (OnItemPurchased != null)
                 {

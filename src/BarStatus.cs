@@ -1,0 +1,9 @@
+/// <summary>
+/// What the status bar's animation shows beside its text.
+/// </summary>
+public enum BarStatus
+{
+    Load,
+    Success,
+    Error
+}
