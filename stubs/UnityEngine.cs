@@ -427,13 +427,22 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Reads a WAV from the Resources folder beside the program; its length comes from the header.</summary>
+        static readonly Dictionary<string, AudioClip> loaded = new Dictionary<string, AudioClip>();
+
+        /// <summary>
+        /// Reads a WAV from the Resources folder beside the program once, as one asset; its length
+        /// comes from the header.
+        /// </summary>
         public static T Load<T>(string path) where T : Object
         {
             var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".wav");
             if (typeof(T) != typeof(AudioClip) || !File.Exists(file))
             {
                 return null;
+            }
+            if (loaded.TryGetValue(path, out var clip))
+            {
+                return clip as T;
             }
             var data = File.ReadAllBytes(file);
             int byteRate = 0, size = 0;
@@ -443,7 +452,7 @@ namespace UnityEngine
                 if (id == "fmt ") byteRate = BitConverter.ToInt32(data, at + 16);
                 if (id == "data") size = BitConverter.ToInt32(data, at + 4);
             }
-            return new AudioClip { name = Path.GetFileName(path), length = byteRate == 0 ? 0 : (float)size / byteRate } as T;
+            return (loaded[path] = new AudioClip { name = Path.GetFileName(path), length = byteRate == 0 ? 0 : (float)size / byteRate }) as T;
         }
 
         public static void UnloadUnusedAssets() { }
