@@ -33,11 +33,12 @@ public static class Game
                 continue;
             }
             var words = command.Trim().Split(' ', 2);
+            var argument = words.Length > 1 ? words[1] : "";
             switch (words[0])
             {
-                case "click": Console.WriteLine(Click(words[1])); break;
-                case "key": Host.PressKey(Enum.Parse<KeyCode>(words[1])); break;
-                case "wait": Host.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
+                case "click": Console.WriteLine(Click(argument)); break;
+                case "key": Host.PressKey(Enum.TryParse<KeyCode>(argument, out var key) ? key : KeyCode.None); break;
+                case "wait": Host.RunFor(float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) ? seconds : 0); break;
                 case "look": Console.WriteLine(string.Join("\n", Look())); break;
                 case "quit": commands.CompleteAdding(); break;
                 case "": break;
@@ -224,7 +225,7 @@ public static class Game
 
         images.ImagePrefab = prefab;
         images.Parent = Make("Pictures", window.transform);
-        images.LoadAnimation = Sprite("Loading", window.transform, 0, 220, -1, new Color(1, 1, 1, 1));
+        images.LoadAnimation = Sprite("Loading", window.transform, 3000, 245, -1, new Color(1, 1, 1, 1));
         images.Curtain = Sprite("PictureCurtain", window.transform, 0, 220, -3, new Color(1, 1, 1, 1));
         images.NoConnectionText = Text("NoConnection", window.transform, 0, 220, "No connection");
         images.NoConnectionText.enabled = false;
