@@ -1,6 +1,5 @@
 // A small working replacement for the language-pack plug-in: a pack is a "key=text" file per
 // language in the Languages folder beside the program.
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -9,13 +8,11 @@ public enum Language { En, Ru, Ukr }
 
 public static class LanguageManager
 {
-    static Dictionary<string, string> strings;
-
     public static bool PackLoaded { get; private set; }
 
     public static void LoadLanguageFile(Language language)
     {
-        strings = File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "Languages", language + ".txt"))
+        var strings = File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "Languages", language + ".txt"))
             .Where(line => line.Contains('='))
             .Select(line => line.Split('=', 2))
             .ToDictionary(pair => pair[0], pair => pair[1]);
