@@ -55,6 +55,11 @@ public class SoundManager : MonoBehaviour
     private int _backgroundIndex;
 
     /// <summary>
+    /// Number of the latest end-of-clip checker; an older checker no longer moves the sequence on.
+    /// </summary>
+    private int _lastBackgroundChecker;
+
+    /// <summary>
     /// Статический экземпляр целого класса
     /// </summary>
     public static SoundManager SharedManager { get; set; }
@@ -424,8 +429,8 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The last source in the list with this name is returned. An error during the scan is logged
-    /// only in the editor, and whatever was found so far is returned.
+    /// The last source in the list with this name is returned; destroyed sources are skipped. An
+    /// error during the scan is logged only in the editor, and whatever was found so far is returned.
     /// </summary>
     private AudioSource SearchAudioSource(string soundName)
     {
@@ -441,7 +446,7 @@ public class SoundManager : MonoBehaviour
                 }
 
                 AudioSource s = (AudioSource)_effectSources[i];
-                if (s.name == soundName)
+                if (s != null && s.name == soundName)
                 {
                     source = s;
                 }
@@ -515,8 +520,8 @@ public class SoundManager : MonoBehaviour
         _backgroundSource.volume = _backgroundVolume * _mainVolume;
         _backgroundSource.Play();
 
-        // The source loops, but after one clip length the next item of the current sequence is
-        // started, which moves a sequence on to its next clip.
+        // The source loops, but after one clip length the next item of the current sequence, if one
+        // is playing, is started, which moves a sequence on to its next clip.
         StartCoroutine(BackgroundCompleteChecker(clip, () =>
         {
             string newSoundName = GetNextBackgroundItem(_currentSequence);
@@ -616,6 +621,10 @@ public class SoundManager : MonoBehaviour
 
     public void StopBackground()
     {
+        // Stops the pending completion and fade coroutines too, and ends the sequence, so that it
+        // can be started again.
+        StopAllCoroutines();
+        _currentSequence = null;
         if (_backgroundSource.isPlaying)
         {
             _backgroundSource.Stop();
@@ -679,6 +688,11 @@ public class SoundManager : MonoBehaviour
             }
         }
         Array.Resize(ref _backgroundClips, counter);
+        if (counter == 0)
+        {
+            _currentSequence = null;
+            return;
+        }
         // Playback starts at a random clip of the sequence.
         _currentBackgroundSequenceIndex = UnityEngine.Random.Range(0, _backgroundClips.Length);
 
@@ -694,8 +708,12 @@ public class SoundManager : MonoBehaviour
 
     private IEnumerator BackgroundCompleteChecker(AudioClip clip, Action onComplete)
     {
+        int checker = ++_lastBackgroundChecker;
         yield return new WaitForSeconds(clip.length);
-        onComplete();
+        if (checker == _lastBackgroundChecker && _currentSequence != null)
+        {
+            onComplete();
+        }
     }
     #endregion
 

@@ -36,7 +36,12 @@ public class StatusBar : MonoBehaviour
 
     void Start()
     {
-        // Kept across scene loads. The last bar to start becomes the shared one.
+        // Kept across scene loads. The last bar to start becomes the shared one, and the bar it
+        // replaces goes.
+        if (SharedBar != null)
+        {
+            Destroy(SharedBar.gameObject);
+        }
         DontDestroyOnLoad(this);
         SharedBar = this;
         name = typeof(StatusBar).Name;

@@ -79,6 +79,11 @@ using UnityEngine;
 		public virtual void Back()
 		{
 			StopCoroutine("CheckBackButton");
+			// Windows destroyed with a scene left earlier are dropped first.
+			if (windowStack != null)
+			{
+				windowStack.RemoveAll(w => w == null);
+			}
 			//If we have a stack of windows, go back to the previous one
 			if (windowStack != null && windowStack.Count > 0)
 			{

@@ -64,6 +64,11 @@ namespace UnityEngine
         public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
@@ -152,7 +157,12 @@ namespace UnityEngine
         internal bool destroyed;
         string objectName;
 
-        public virtual string name { get => objectName; set => objectName = value; }
+        /// <summary>As in Unity, a destroyed object's name can no longer be read.</summary>
+        public virtual string name
+        {
+            get => destroyed ? throw new MissingReferenceException("The object of type " + GetType().Name + " has been destroyed.") : objectName;
+            set => objectName = value;
+        }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -163,7 +173,7 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => name;
+        public override string ToString() => destroyed ? "null" : name;
 
         /// <summary>Destroyed at the end of the frame; a GameObject takes its children with it.</summary>
         public static void Destroy(Object obj)

@@ -109,6 +109,13 @@ public class RoundTests : GameTest
         Assert.Contains("[browser] opens https://itunes.apple.com/app/id807443086", Output.ToString());
         Click("Back");
         Assert.True(WaitFor(() => Host.loadedLevel == 1));
+
+        // Escape in the menu passes over the windows of the game scene, which are gone.
+        Host.RunFor(1.1f);
+        Host.PressKey(KeyCode.Escape);
+        Host.RunFor(1.1f);
+        Assert.True(Shown("MainWindow"));
+        Assert.DoesNotContain("ERROR", Output.ToString());
     }
 
     [Fact]

@@ -9,6 +9,7 @@ public class SoundAndStatusBarTests : GameTest
     static AudioSource Background => Sound.GetComponent<AudioSource>();
 
     int Starts(string clip) => Regex.Matches(Output.ToString(), clip + " plays " + clip).Count;
+    int BackgroundStarts() => Regex.Matches(Output.ToString(), "SoundManager plays").Count;
 
     [Fact]
     public void BackgroundSequenceMovesOnToItsNextClip()
@@ -19,6 +20,34 @@ public class SoundAndStatusBarTests : GameTest
         Assert.Contains(first, new[] { "theme1", "theme2" });
         Assert.True(WaitFor(() => Background.clip.name != first, 6));
         Assert.True(WaitFor(() => Background.clip.name == first, 6));
+
+        // A clip played by name has its whole length before the sequence moves on.
+        Assert.True(WaitFor(() => Background.clip.name == "theme2", 6));
+        Host.RunFor(1f);
+        int starts = BackgroundStarts();
+        Sound.PlayBackground("theme1", true);
+        Host.RunFor(3f);
+        Assert.Equal(starts + 2, BackgroundStarts());
+    }
+
+    [Fact]
+    public void StoppedBackgroundStaysStoppedAndTheSequenceStartsAgain()
+    {
+        Game.Start();
+        Host.RunFor(0.1f);
+        Sound.StopBackground();
+        Host.RunFor(2.5f);
+        Assert.False(Background.isPlaying);
+
+        // Without a sequence, a clip played by name just loops.
+        Sound.PlayBackground("theme1", true);
+        int starts = BackgroundStarts();
+        Host.RunFor(2.5f);
+        Assert.Equal(starts, BackgroundStarts());
+        Assert.True(Background.isPlaying);
+
+        Sound.PlayBackgroundSequence("background");
+        Assert.True(WaitFor(() => BackgroundStarts() == starts + 1, 1.5f));
     }
 
     [Fact]
@@ -47,6 +76,10 @@ public class SoundAndStatusBarTests : GameTest
     {
         Game.Start();
         Host.RunFor(0.1f);
+        // This source goes with the menu's camera when the menu loads again.
+        Sound.PlayEffect3D("theme1", tk2dCamera.Instance.transform, isLooped: true);
+        Application.LoadLevel("Menu");
+        Host.RunFor(0.05f);
         Sound.EffectVolume = 0.5f;
         Sound.MainVolume = 0.8f;
         Sound.PlayEffect2D("theme1", 0.5f, isLooped: true);
