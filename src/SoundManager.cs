@@ -758,7 +758,7 @@ public class SoundManager : MonoBehaviour
     public AudioSource CreateSource2D(AudioClip clip, bool looped, Action onComplete = null)
     {
         // Without a parent Transform the pooled object keeps whatever place it had.
-        return CreateSource3D(clip, (Transform)null, looped, onComplete);
+        return CreateSource3D(clip, null, looped, onComplete);
     }
 
     public AudioSource CreateSource3D(AudioClip clip, Vector3 position, bool looped, Action onComplete = null)
