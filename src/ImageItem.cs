@@ -6,7 +6,7 @@ public class ImageItem : MonoBehaviour
 {
 	public tk2dSprite Sprite;
 	public BoxCollider Box;
-	private ImageInfoItem ImageInfoItems = null;
+	private ImageInfoItem _imageInfoItem = null;
 	
 	public tk2dUIItem Find;
 	public tk2dUIItem Fail;
@@ -25,7 +25,7 @@ public class ImageItem : MonoBehaviour
 	
 	public void SetContent(ImageInfoItem item)
 	{
-		ImageInfoItems = item;
+		_imageInfoItem = item;
 			
 		// Server coordinates run 0..1000 over a 12-unit picture, with y flipped and the origin
 		// moved to the centre. Example: X=500, Width=100 gives x = 6 + 0.6 - 6 = 0.6.
