@@ -62,10 +62,10 @@ namespace Assets.Scripts.IAP
         /// Native data comes as items split by "##", each "id:price:title:description". An item
         /// with fewer than four fields throws, and so does a colon inside a field.
         /// </summary>
-        private void InitializationComplete(string obj)
+        private void InitializationComplete(string message)
         {
             string[] separators = new string[] { "##" };
-            string[] items = obj.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+            string[] items = message.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             int count = items.Length;
             ItemInformation[] information = new ItemInformation[count];
             int itemCount = 0;
@@ -90,11 +90,11 @@ namespace Assets.Scripts.IAP
             }
         }
 
-        private void PurchaseComplete(string obj)
+        private void PurchaseComplete(string message)
         {
             // The native reply is "Error:message" or "itemId:key"; a reply with no colon is a
             // purchase with an empty key.
-            string[] args = obj.Split(new char[] { ':' });
+            string[] args = message.Split(new char[] { ':' });
 
             if (args.Length > 1)
             {
