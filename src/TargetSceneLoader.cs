@@ -6,9 +6,6 @@ public class TargetSceneLoader : MonoBehaviour
 	public tk2dTextMesh text;
 	public tk2dTextMesh helpText;
 	
-	/// <summary>
-	/// Fields only; this class defines no methods here.
-	/// </summary>
 	private int _points = 0;	
 	private string localString;	
 	private StringBuilder builder = new StringBuilder();
